@@ -43,8 +43,8 @@ namespace ObbeLix
 			fadeTimer.To = desktopOpacity;
 			fadeTimer.Duration = new System.TimeSpan(0,0,0,0,500);
 			fadeTimer.SetOwner(this, "Opacity");
-			fadeTimer.AnimationEnd = AnimationEnd.Freeze;
-			fadeTimer.AnimationLoop = AnimationLoop.Once;
+			fadeTimer.AnimationEnd = AnimationEnd.Frozen;
+			fadeTimer.AnimationLoop = AnimationLoop.Counter;
 			fadeTimer.LoopCount = 1;
 			fadeTimer.Start();
 		}
@@ -450,8 +450,8 @@ namespace ObbeLix
 					fadeTimer.To = 0;
 					fadeTimer.Duration = new System.TimeSpan(0,0,0,0,250);
 					fadeTimer.SetOwner(this, "Opacity");
-					fadeTimer.AnimationEnd = AnimationEnd.Freeze;
-					fadeTimer.AnimationLoop = AnimationLoop.Once;
+					fadeTimer.AnimationEnd = AnimationEnd.Frozen;
+					fadeTimer.AnimationLoop = AnimationLoop.Counter;
 					fadeTimer.LoopCount = 1;
 					fadeTimer.Start();
 				}
