@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BelviLin.Animation;
 using Xunit;
@@ -51,10 +52,11 @@ namespace Tests
         {
             LinearInterpolationTimerBase timer =
                 (LinearInterpolationTimerBase)Activator.CreateInstance(kind);
-            foreach (var bound in new[] { Tuple.Create("From", from), Tuple.Create("To", to) })
+            foreach (string name in new[] { "From", "To" })
             {
-                var property = kind.GetProperty(bound.Item1);
-                property.SetValue(timer, Convert.ChangeType(bound.Item2, property.PropertyType));
+                PropertyInfo property = kind.GetProperty(name);
+                property.SetValue(timer,
+                    Convert.ChangeType(name == "From" ? from : to, property.PropertyType));
             }
             timer.SetOwner(owner, kind.Name.Substring(0, kind.Name.IndexOf("Linear")));
             timer.Duration = TimeSpan.FromMilliseconds(100);
