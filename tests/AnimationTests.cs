@@ -123,16 +123,19 @@ namespace Tests
         [Fact]
         public void ReverseTurnsAtToAndCountsEachReturnToFrom()
         {
-            Animate(0, 10, AnimationEnd.Reverse, 2, seen =>
-            {
-                Assert.Equal(0, seen.Last());
-                Assert.Equal(2, Arrivals(seen, 10));
-                Assert.Equal(2, Arrivals(seen, 0));
-            });
+            foreach (int from in new[] { 0, 10 })
+                Animate(from, 10 - from, AnimationEnd.Reverse, 2, seen =>
+                {
+                    Assert.Equal(from == 0 ? 1 : 9, seen[0]);
+                    Assert.Equal(from, seen.Last());
+                    Assert.Equal(2, Arrivals(seen, 10));
+                    Assert.Equal(2, Arrivals(seen, 0));
+                });
+            Animate(5, 5, AnimationEnd.Reverse, 1, seen => Assert.Equal(new double[] { 5 }, seen));
         }
 
         [Fact]
-        public void ForeverNeverStops()
+        public void ForeverRunsUntilDisabled()
         {
             Owner owner = new Owner();
             using (var timer = Make(typeof(IntLinearInterpolationTimer), owner, 0, 10))
@@ -147,6 +150,9 @@ namespace Tests
                 Assert.True(timer.Enabled);
                 Assert.Equal(0, stopped);
                 Assert.Equal(3, Arrivals(owner.Seen, 0));
+                timer.Enabled = false;
+                Assert.False(timer.Enabled);
+                Assert.Equal(1, stopped);
             }
         }
 

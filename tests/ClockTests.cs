@@ -239,6 +239,9 @@ namespace Tests
                 Assert.Equal(0, drawn.GetPixel(3, 3).A);
                 clock.Release(Keys.E);
                 Assert.NotEqual(centre, clock.Face().GetPixel(100, 140));
+                File.Delete(image);
+                clock.Key(Keys.E);
+                Assert.NotEqual(centre, clock.Face().GetPixel(100, 140));
             }
         }
 
@@ -275,7 +278,9 @@ namespace Tests
             string config = Path.Combine(dir, "ObbeLix.exe.config");
             foreach (Assembly part in new[] { typeof(Form1).Assembly, typeof(AnimationEnd).Assembly })
                 File.Copy(part.Location, Path.Combine(dir, Path.GetFileName(part.Location)));
-            File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, config);
+            // Without an Opacity key the clock fades in to its own default and stays.
+            File.WriteAllLines(config, File.ReadAllLines(AppDomain.CurrentDomain.SetupInformation
+                .ConfigurationFile).Where(line => !line.Contains("\"Opacity\"")));
 
             // Lets this process's own message loop take down the windows of the clocks before.
             Application.DoEvents();

@@ -53,7 +53,9 @@ namespace BelviLin.Animation
             InternalValue += Delta;
             if (AnimationEnd == AnimationEnd.Reverse)
             {
-                if (InternalValue >= To)
+                // Distance gives the direction, so a downward run turns at To as well; a zero
+                // Distance ends on the first tick.
+                if (Delta * Distance > 0 && (InternalValue - To) * Distance >= 0)
                 {
                     InternalValue = To;
                     // Reverse mode turns at To without stopping; only the return to From counts as
@@ -61,7 +63,7 @@ namespace BelviLin.Animation
                     Delta *= -1;
                 }
                 else
-                    if (InternalValue <= From)
+                    if ((InternalValue - From) * Distance <= 0)
                     {
 
                         InternalValue = From;

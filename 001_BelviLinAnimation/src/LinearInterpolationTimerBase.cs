@@ -106,12 +106,15 @@ namespace BelviLin.Animation
             }
             set 
             {
-                // Setting Enabled goes through Start and Stop so loop counting and events still
-                // apply.
+                // Setting Enabled goes through Start so the step and loop count are set; clearing
+                // it stops the timer in any loop mode and raises AnimationStopped.
                 if (value)
                     Start();
                 else
-                    Stop();
+                {
+                    base.Stop();
+                    OnAnimationStopped();
+                }
             }
         }
 

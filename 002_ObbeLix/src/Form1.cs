@@ -136,8 +136,9 @@ namespace ObbeLix
 			float start = -90 + sweep / 2;
 			for(int i = 0; i < c.Length; i++)
 			{
-				e.Graphics.FillPie(new SolidBrush(c[i]), region, 
-					start, sweep);
+				using(SolidBrush brush = new SolidBrush(c[i]))
+					e.Graphics.FillPie(brush, region, 
+						start, sweep);
 				start += sweep;
 			}
 			//Start drawing pie slices for each hour, in the current hour color.
@@ -160,6 +161,7 @@ namespace ObbeLix
 			LinearGradientBrush lgb = new LinearGradientBrush(fillRect, Color.FromArgb(245, Color.Black),
 				Color.FromArgb(235, Color.Black), start);
 			e.Graphics.FillPie(lgb, fillRect, start, sweep);
+			lgb.Dispose();
 
 			//Inner slice:_______
 			fillRect.Inflate((int)-(fillRect.Width * 0.01), (int)-(fillRect.Height * 0.01));
@@ -180,10 +182,10 @@ namespace ObbeLix
 
 			//If the e key is pressed, draw the image on the
 			//clock.
-			if(eKeyPressed && !string.IsNullOrEmpty(imageName))
+			if(eKeyPressed && System.IO.File.Exists(imageName))
 			{
 				// The file is reloaded on every paint while E is held and disposed right after
-				// drawing.
+				// drawing. A saved file that is gone draws nothing.
 				using(Bitmap image = new Bitmap(imageName))
 				{
 					this.DrawReflectiveImage(e.Graphics, image, region);
@@ -211,9 +213,10 @@ namespace ObbeLix
 
 
 			Region drawArea = new Region(region);
-			drawArea.Exclude(new Region(seconds));
+			drawArea.Exclude(seconds);
 
 			e.Graphics.Clip = drawArea;
+			drawArea.Dispose();
 			seconds.Dispose();
 	
 			//Now draw the seconds pie slice
@@ -224,11 +227,12 @@ namespace ObbeLix
 			start = -90 + (date.Second + (float)(date.Millisecond / 1000f)) * sweep;
 
 			//draw the pie slice
-			e.Graphics.FillPie(new SolidBrush(Color.FromArgb(245, Color.Red)),
-				region, start, sweep);
+			using(SolidBrush red = new SolidBrush(Color.FromArgb(245, Color.Red)))
+				e.Graphics.FillPie(red,
+					region, start, sweep);
 
 			//remove the regional clip from the graphics surface
-			e.Graphics.Clip = new Region(region);
+			e.Graphics.SetClip(region);
 			//Draw the shadowing with its own gradient brush...
 			GraphicsPath gp = new GraphicsPath();
 			gp.AddEllipse(region);
@@ -300,6 +304,7 @@ namespace ObbeLix
 			//dispose of temporary items
 			lgb.Dispose();
 			font.Dispose();
+			format.Dispose();
 			//restore graphics state
 			grfx.Restore(gfxState);
 		}
@@ -314,7 +319,7 @@ namespace ObbeLix
 			//Set up a clip area, so the image is circular, then draw it
 			GraphicsPath gp = new GraphicsPath();
 			gp.AddEllipse(bounds);
-			grfx.Clip =  new Region(gp);
+			grfx.SetClip(gp);
           
 			//draw the image to the graphics surface
 			grfx.DrawImage(image, bounds);
@@ -558,7 +563,9 @@ namespace ObbeLix
 				Size = new Size(Convert.ToInt32(ConfigurationManager.AppSettings["Width"]),
 				Convert.ToInt32(ConfigurationManager.AppSettings["Height"]));
 
-				desktopOpacity = Convert.ToDouble(ConfigurationManager.AppSettings["Opacity"]);
+				// Without an Opacity key the default stays, as 0 would fade in to nothing and close.
+				if(ConfigurationManager.AppSettings["Opacity"] != null)
+					desktopOpacity = Convert.ToDouble(ConfigurationManager.AppSettings["Opacity"]);
 
 				imageName = Convert.ToString(ConfigurationManager.AppSettings["ImageName"]);
 			}
