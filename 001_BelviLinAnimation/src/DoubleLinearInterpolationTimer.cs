@@ -34,7 +34,7 @@ namespace BelviLin.Animation
 
         public double Value
         {
-            get { return (double)InternalValue; }
+            get { return InternalValue; }
         }
 
         protected override double Distance

@@ -32,7 +32,7 @@ namespace BelviLin.Animation
         {
             // Fraction of the way through; since the last frame is totalFrames - 1 it never
             // reaches 1.0 from ticks.
-            get { return (float)(currentFrame) / (float)totalFrames; }
+            get { return (float)currentFrame / totalFrames; }
         }
 
         /// <summary>

@@ -19,8 +19,8 @@ namespace BelviLin.Animation
         {
             // Step per tick is Distance / Duration * Interval; for example 100 over 1000 ms at 10
             // ms gives 1.0 per tick, so about 100 ticks.
-            delta = (Distance / (double)Duration.TotalMilliseconds) * 
-                (double)this.Interval;
+            delta = (Distance / Duration.TotalMilliseconds) * 
+                this.Interval;
             base.Start();
         }
 

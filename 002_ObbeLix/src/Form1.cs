@@ -224,7 +224,7 @@ namespace ObbeLix
 			sweep = 6;//6 degrees in a second
 			// Adding the milliseconds makes the slice sweep smoothly. At 15.5 s the slice starts
 			// at -90 + 15.5 * 6 = 3 degrees.
-			start = -90 + (date.Second + (float)(date.Millisecond / 1000f)) * sweep;
+			start = -90 + (date.Second + date.Millisecond / 1000f) * sweep;
 
 			//draw the pie slice
 			using(SolidBrush red = new SolidBrush(Color.FromArgb(245, Color.Red)))
@@ -393,11 +393,9 @@ namespace ObbeLix
 			//shift form if moving
 			if(moving)
 			{
-				Point p;
 				// oPoint is client-relative, so moving by the offset from it keeps the grabbed
 				// point under the cursor.
-				p = new Point(this.Location.X + (e.Location.X - oPoint.X), this.Location.Y + (e.Location.Y - oPoint.Y));
-				this.Location = p;
+				this.Location = new Point(this.Location.X + (e.Location.X - oPoint.X), this.Location.Y + (e.Location.Y - oPoint.Y));
 			}
 			else if(resizing == true)//else resize form by uniform increments.
 			{
