@@ -23,7 +23,7 @@ namespace Tests
         private class Clock : Form1
         {
             public int Paints;
-            public bool Closed;
+            public bool CloseRequested;
 
             protected override void OnPaint(PaintEventArgs e)
             {
@@ -33,7 +33,7 @@ namespace Tests
 
             protected override void OnClosing(CancelEventArgs e)
             {
-                Closed = true;
+                CloseRequested = true;
             }
 
             public void Key(Keys key)
@@ -202,13 +202,13 @@ namespace Tests
                 clock.Key(Keys.N);
                 Assert.False(FullyDark(clock.Face()));
                 clock.Key(Keys.Y);
-                AnimationTests.Pump(() => clock.Closed, 500);
-                Assert.False(clock.Closed);
+                AnimationTests.Pump(() => clock.CloseRequested, 500);
+                Assert.False(clock.CloseRequested);
 
                 clock.Key(Keys.Escape);
                 clock.Key(Keys.Y);
-                AnimationTests.Pump(() => clock.Closed);
-                Assert.True(clock.Closed);
+                AnimationTests.Pump(() => clock.CloseRequested);
+                Assert.True(clock.CloseRequested);
                 Assert.Equal(0, clock.Opacity);
             }
         }
