@@ -112,7 +112,7 @@ namespace ObbeLix
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			//hour colors
-			Color[] c = {Color.LightGoldenrodYellow, Color.Blue, 
+			Color[] hourColors = {Color.LightGoldenrodYellow, Color.Blue, 
 							Color.Green, Color.Purple, Color.Yellow, Color.Orange,
 							Color.Brown, Color.BlueViolet, Color.BurlyWood,
 							Color.Bisque, Color.Chartreuse, Color.Coral };
@@ -130,13 +130,13 @@ namespace ObbeLix
 			//Set smooth drawing.
 			e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 			//draw each pie slice
-			float sweep = 360 / c.Length;
+			float sweep = 360 / hourColors.Length;
 			// Integer division gives 30. Starting at -75 puts slice i from -75 + 30i to -45 + 30i.
 			// After the loop start has gone round to 285, which is the same angle as -75.
 			float start = -90 + sweep / 2;
-			for(int i = 0; i < c.Length; i++)
+			for(int i = 0; i < hourColors.Length; i++)
 			{
-				using(SolidBrush brush = new SolidBrush(c[i]))
+				using(SolidBrush brush = new SolidBrush(hourColors[i]))
 					e.Graphics.FillPie(brush, region, 
 						start, sweep);
 				start += sweep;
@@ -156,7 +156,7 @@ namespace ObbeLix
 			// gap centred on the hour hand. It covers the full 360 while Shift is held or the
 			// close or image prompt is up, so the text sits on dark. At 3:00 start is 285 + 90 =
 			// 375, so the fill runs 375 to 705 and the gap spans -15 to 15, centred on 3 o'clock.
-			sweep *= c.Length - (IsShiftPressed() || promptClose || iKeyPressed ? 0 : 1);
+			sweep *= hourColors.Length - (IsShiftPressed() || promptClose || iKeyPressed ? 0 : 1);
 			//Create a color gradient
 			LinearGradientBrush lgb = new LinearGradientBrush(fillRect, Color.FromArgb(245, Color.Black),
 				Color.FromArgb(235, Color.Black), start);
